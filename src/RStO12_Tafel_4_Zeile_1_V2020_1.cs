@@ -46,9 +46,7 @@ namespace Subassembly
         }
         else
         {
-          // If the DLL exists but the template does not, initialization stops here and the method
-          // fields stay null.
-          return;
+          // If the DLL exists but the template does not, the existing DLL is loaded as it is.
         }
       }
 
@@ -94,7 +92,7 @@ namespace Subassembly
       }
       catch (Exception)
       {
-        
+        throw;
       }
     }
 
@@ -113,7 +111,7 @@ namespace Subassembly
         {
           // Thrown from the static constructor, this surfaces to callers as a
           // TypeInitializationException.
-          throw new ApplicationException(string.Format("Failed to compile assembly from source!{0}", cr.Errors.ToString()));
+          throw new ApplicationException(string.Format("Failed to compile assembly from source!{0}{1}", Environment.NewLine, string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(cr.Errors))));
         }
       }
       finally

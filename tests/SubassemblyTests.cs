@@ -71,14 +71,14 @@ namespace SubassemblyTests
     }
 
     [Fact]
-    public void MissingTemplateOrBrokenTemplateStopsTheProxy()
+    public void MissingTemplateKeepsTheProxyAndBrokenTemplateStopsIt()
     {
       string dir = NewHostFolder();
       Run(dir, "Draw");
       File.Delete(Path.Combine(dir, "ProxyDllTemplate.tpl"));
       var run = Run(dir, "Draw");
-      Assert.NotEqual(0, run.exitCode);
-      Assert.Contains("System.NullReferenceException", run.error);
+      Assert.Equal(0, run.exitCode);
+      Assert.Equal("Draw" + Filled + "\n", run.output);
 
       dir = NewHostFolder();
       File.WriteAllText(Path.Combine(dir, "ProxyDllTemplate.tpl"), "not C#");
