@@ -59,10 +59,7 @@ namespace Subassembly
         proxySourceCodes = proxySourceCodes.Replace("%Version_Proxy%", "13.0.1361.0");
 
 
-        string systemWindowsFormsDlllFileName = "System.Windows.Forms.dll";
-        string microsoftCSharpDllFileName = "Microsoft.CSharp.dll";
-        string systemDllFileName = "System.dll";
-        string[] dlls = new string[] { systemWindowsFormsDlllFileName, microsoftCSharpDllFileName, systemDllFileName };
+        string[] dlls = new string[] { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
         // The old DLL is removed before compiling so the output path can be written again.
         if (System.IO.File.Exists(proxySourceCodesDLLPath) == true)
           System.IO.File.Delete(proxySourceCodesDLLPath);
