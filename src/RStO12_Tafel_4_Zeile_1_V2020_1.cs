@@ -68,7 +68,7 @@ namespace Subassembly
         CompileCodes(proxySourceCodes, dlls, proxySourceCodesDLLPath);
       }
 
-      //Initialize methods for Draw, GetLogicalNames, GetInpuatParameters, GetOutputParameters
+      //Initialize methods for Draw, GetLogicalNames, GetInputParameters, GetOutputParameters
       InitializeMethods(proxySourceCodesDLLPath);
     }
     
